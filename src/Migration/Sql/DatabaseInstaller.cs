@@ -4,6 +4,7 @@ namespace Octopus.Tools.Migration.Sql
     using DbUp;
     using DbUp.Engine.Output;
     using DbUp.ScriptProviders;
+    using DbUp.SqlServer;
     using log4net;
     using DbUp.Engine;
 
@@ -43,7 +44,7 @@ namespace Octopus.Tools.Migration.Sql
         private UpgradeEngine GetUpgrader(string connectionString)
         {
             // Only embedded resources ending in ".sql" are treated as upgrade scripts.
-            var scripts = new EmbeddedScriptProvider(GetType().Assembly, f => f.EndsWith(".sql")).GetScripts();
+            var scripts = new EmbeddedScriptProvider(GetType().Assembly, f => f.EndsWith(".sql")).GetScripts(new SqlConnectionManager(connectionString));
 
             // Rename migration scripts
             scripts = scripts.Select(script => new { script, name = script.Name.Replace("Octopus.Tools.Migration.Sql.Scripts.", "Octopus.Core.Persistance.Database.Scripts.") })
@@ -73,17 +74,32 @@ namespace Octopus.Tools.Migration.Sql
                 this.log = log;
             }
 
-            public void WriteInformation(string format, params object[] args)
+            public void LogTrace(string format, params object[] args)
+            {
+                this.log.DebugFormat(format, args);
+            }
+
+            public void LogDebug(string format, params object[] args)
+            {
+                this.log.DebugFormat(format, args);
+            }
+
+            public void LogInformation(string format, params object[] args)
             {
                 this.log.InfoFormat(format, args);
             }
 
-            public void WriteError(string format, params object[] args)
+            public void LogError(string format, params object[] args)
             {
                 this.log.ErrorFormat(format, args);
             }
 
-            public void WriteWarning(string format, params object[] args)
+            public void LogError(System.Exception ex, string format, params object[] args)
+            {
+                this.log.Error(string.Format(format, args), ex);
+            }
+
+            public void LogWarning(string format, params object[] args)
             {
                 this.log.WarnFormat(format, args);
             }
