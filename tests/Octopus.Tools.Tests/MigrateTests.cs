@@ -9,6 +9,9 @@ using Octopus.Tools.Migration;
 using Raven.Client;
 using Xunit;
 
+// LogTapper captures every line logged in the process, so tests that capture run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Octopus.Tools.Tests
 {
     public class MigrateTests
@@ -62,7 +65,7 @@ namespace Octopus.Tools.Tests
                 return reader.ReadToEnd().TrimEnd();
         }
 
-        class ListScope : ILogScope
+        internal class ListScope : ILogScope
         {
             public readonly List<string> Lines = new List<string>();
 
