@@ -28,7 +28,7 @@ namespace Octopus.Tools.Migration
                 // Take(int.MaxValue) lifts the default page size so every release can be matched
                 // below; the lists are loaded once so lookups never go back to the store.
                 var releases = session.Query<Release>().WaitForAges().Take(int.MaxValue).ToList();
-                var environments = session.Query<DeploymentEnvironment>().WaitForAges().ToList();
+                var environments = session.Query<DeploymentEnvironment>().WaitForAges().Take(int.MaxValue).ToList();
                 var tasks = session.Query<Task>().WaitForAges().Take(int.MaxValue).ToList();
 
                 sourceDataProvider.Read("Deployment", reader =>

@@ -67,7 +67,7 @@ namespace Octopus.Tools.Migration
         {
             // Waits for non-stale results so environments from an earlier run are seen and matched
             // by name.
-            var existingEnvironments = session.Query<DeploymentEnvironment>().Customize(c => c.WaitForNonStaleResults()).ToList();
+            var existingEnvironments = session.Query<DeploymentEnvironment>().Customize(c => c.WaitForNonStaleResults()).Take(int.MaxValue).ToList();
 
             foreach (Imported<DeploymentEnvironment> imported in environments)
             {

@@ -24,7 +24,7 @@ namespace Octopus.Tools.Migration
         {
             using (var session = sessionFactory())
             {
-                var environments = session.Query<DeploymentEnvironment>().WaitForAges().ToList();
+                var environments = session.Query<DeploymentEnvironment>().WaitForAges().Take(int.MaxValue).ToList();
 
                 // Changes made to the loaded environments are tracked by the session and written
                 // by SaveChanges.

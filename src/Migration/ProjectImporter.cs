@@ -28,7 +28,7 @@ namespace Octopus.Tools.Migration
             {
                 // The list is extended as projects are stored, so both slug and name checks also
                 // see projects created in this run.
-                var existingProjects = session.Query<Project>().WaitForAges().ToList();
+                var existingProjects = session.Query<Project>().WaitForAges().Take(int.MaxValue).ToList();
 
                 ReadProjects(session, existingProjects, context);
 

@@ -25,7 +25,7 @@ namespace Octopus.Tools.Migration
             using (var session = sessionFactory())
             {
                 var releases = session.Query<Release>().WaitForAges().Take(int.MaxValue).ToList();
-                var environments = session.Query<DeploymentEnvironment>().WaitForAges().ToList();
+                var environments = session.Query<DeploymentEnvironment>().WaitForAges().Take(int.MaxValue).ToList();
 
                 sourceDataProvider.Read("ReleaseVariable", reader =>
                 {

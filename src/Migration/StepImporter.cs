@@ -28,8 +28,8 @@ namespace Octopus.Tools.Migration
             {
                 // Waits for stale indexes so projects and environments imported earlier in the run
                 // appear in the query.
-                var projects = session.Query<Project>().WaitForAges().ToList();
-                var environments = session.Query<DeploymentEnvironment>().WaitForAges().ToList();
+                var projects = session.Query<Project>().WaitForAges().Take(int.MaxValue).ToList();
+                var environments = session.Query<DeploymentEnvironment>().WaitForAges().Take(int.MaxValue).ToList();
 
                 // Keyed by the step object itself, so ordering works only while the same instances
                 // stay in the project lists.

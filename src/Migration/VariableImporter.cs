@@ -25,8 +25,8 @@ namespace Octopus.Tools.Migration
         {
             using (var session = sessionFactory())
             {
-                var projects = session.Query<Project>().WaitForAges().ToList();
-                var environments = session.Query<DeploymentEnvironment>().WaitForAges().ToList();
+                var projects = session.Query<Project>().WaitForAges().Take(int.MaxValue).ToList();
+                var environments = session.Query<DeploymentEnvironment>().WaitForAges().Take(int.MaxValue).ToList();
 
                 sourceDataProvider.Read("Variable", reader =>
                 {

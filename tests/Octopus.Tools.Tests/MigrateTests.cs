@@ -137,5 +137,30 @@ namespace Octopus.Tools.Tests
                 Assert.Equal(deployment.Id, task.Arguments);
             }
         }
+
+        [Fact]
+        public void MigratesIntoAStoreHoldingMoreThanOnePageOfEnvironmentsAndProjects()
+        {
+            var store = new DocumentStore();
+            using (var session = store.OpenSession())
+            {
+                for (var i = 0; i < 128; i++)
+                {
+                    session.Store(new DeploymentEnvironment("Test " + i, string.Empty));
+                    session.Store(new Project("Other " + i, string.Empty) { Slug = "other-" + i });
+                }
+                session.Store(new DeploymentEnvironment("Production", "Live"));
+                session.Store(new Project("My Project", string.Empty) { Slug = "my-project" });
+                session.SaveChanges();
+            }
+
+            CreateMigrator(SmallSource(), store).Import();
+
+            using (var session = store.OpenSession())
+            {
+                Assert.Single(session.Query<DeploymentEnvironment>().Single(e => e.Name == "Production").Machines);
+                Assert.Single(session.Query<Project>().Single(p => p.Name == "My Project").Variables);
+            }
+        }
     }
 }

@@ -104,8 +104,13 @@ namespace Octopus.Tools.Views.OctopusTabs
         {
             using (var mgr = new ServerManager())
             {
-                // Non-numeric or out-of-range text throws here, before anything is changed.
-                var port = int.Parse(portNumberTextBox.Text);
+                // Non-numeric or out-of-range text is refused here, before anything is changed.
+                int port;
+                if (!int.TryParse(portNumberTextBox.Text, out port) || port < 1 || port > 65535)
+                {
+                    MessageBox.Show(Window.GetWindow(this), "Please enter a port number between 1 and 65535.", "Octopus", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
 
                 // The portal's own site is left out of the check, so saving again on its current
                 // port does not prompt.
