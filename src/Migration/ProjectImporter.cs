@@ -46,7 +46,7 @@ namespace Octopus.Tools.Migration
             {
                 while (reader.Read())
                 {
-                    var documentId = reader.Id;
+                    var sourceId = reader.Id;
                     var name = reader.Get<string>("Name");
                     var description = reader.Get<string>("Description");
 
@@ -60,7 +60,7 @@ namespace Octopus.Tools.Migration
                     var existing = existingProjects.FirstOrDefault(p => p.Name == project.Name);
                     if (existing != null)
                     {
-                        context.Projects.TrackImportedDocument(existing.Id, documentId);
+                        context.Projects.TrackImportedDocument(existing.Id, sourceId);
                     }
                     else
                     {
@@ -68,7 +68,7 @@ namespace Octopus.Tools.Migration
                         // Added so a later row with the same name maps to this project instead of
                         // creating another.
                         existingProjects.Add(project);
-                        context.Projects.TrackImportedDocument(project.Id, documentId);
+                        context.Projects.TrackImportedDocument(project.Id, sourceId);
                     }
                 }
             });

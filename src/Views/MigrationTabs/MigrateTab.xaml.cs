@@ -23,13 +23,13 @@ namespace Octopus.Tools.Views.MigrationTabs
         /// A factory rather than a store, so a failure to connect surfaces inside the worker where
         /// it is caught and logged.
         /// </summary>
-        private readonly Func<IDocumentStore> store;
+        private readonly Func<IDocumentStore> storeFactory;
         private readonly IDatabaseInstaller databaseInstaller;
 
-        public MigrateTab(MigrationSetupViewModel viewModel, Func<IDocumentStore> store, IDatabaseInstaller databaseInstaller)
+        public MigrateTab(MigrationSetupViewModel viewModel, Func<IDocumentStore> storeFactory, IDatabaseInstaller databaseInstaller)
         {
             this.viewModel = viewModel;
-            this.store = store;
+            this.storeFactory = storeFactory;
             this.databaseInstaller = databaseInstaller;
             InitializeComponent();
             DataContext = viewModel;
@@ -76,7 +76,7 @@ namespace Octopus.Tools.Views.MigrationTabs
                         IDocumentStore docStore;
                         try
                         {
-                            docStore = store();
+                            docStore = storeFactory();
                         }
                         catch (Exception)
                         {

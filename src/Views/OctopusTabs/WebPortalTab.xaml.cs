@@ -29,7 +29,7 @@ namespace Octopus.Tools.Views.OctopusTabs
             var isConfigured = false;
             var physicalPath = string.Empty;
             var windowsAuthEnabled = false;
-            var hasPortalBeenConfiguredWell = false;
+            var isPortalMisconfigured = false;
 
             using (var mgr = new ServerManager())
             {
@@ -80,16 +80,16 @@ namespace Octopus.Tools.Views.OctopusTabs
             // folder or the pool does not load the user profile. It overrides both red and green.
             if (!string.Equals(physicalPath, GetPortalPhysicalPath(), StringComparison.InvariantCultureIgnoreCase))
             {
-                hasPortalBeenConfiguredWell = true;
+                isPortalMisconfigured = true;
             }
 
 
             if (!IsLoadProfileEnabled())
             {
-                hasPortalBeenConfiguredWell = true;
+                isPortalMisconfigured = true;
             }
 
-            if (hasPortalBeenConfiguredWell)
+            if (isPortalMisconfigured)
             {
                 statusBox.Style = (Style)FindResource("GroupBox.Yellow");
             }
