@@ -9,9 +9,9 @@ namespace Octopus.Tools.Model
         {
             // Base64 never produces a comma, so the comma below can split the two parts
             // unambiguously.
-            string str1 = Convert.ToBase64String(pair.PortalPublicCertificate.Export(X509ContentType.Cert));
-            string str2 = Convert.ToBase64String(pair.TentaclePrivateCertificate.Export(X509ContentType.Pfx));
-            return str1 + "," + str2;
+            string publicCertificateText = Convert.ToBase64String(pair.PortalPublicCertificate.Export(X509ContentType.Cert));
+            string privateCertificateText = Convert.ToBase64String(pair.TentaclePrivateCertificate.Export(X509ContentType.Pfx));
+            return publicCertificateText + "," + privateCertificateText;
         }
 
         public CertificatePair Decode(string data)

@@ -151,13 +151,13 @@ namespace Octopus.Tools.Views.MigrationTabs
 
             public void Log(string text)
             {
-                Action txt = () => textBox.AppendText(text + Environment.NewLine);
+                Action appendText = () => textBox.AppendText(text + Environment.NewLine);
                 // Appends directly when already on the UI thread; otherwise it blocks the worker
                 // until the text is written.
                 if (dispatcher.CheckAccess())
-                    txt();
+                    appendText();
                 else
-                    dispatcher.Invoke(txt);
+                    dispatcher.Invoke(appendText);
             }
 
             public void Close()

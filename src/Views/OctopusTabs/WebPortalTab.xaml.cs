@@ -19,7 +19,7 @@ namespace Octopus.Tools.Views.OctopusTabs
         {
             InitializeComponent();
 
-            Loaded += (x, y) => RefreshPortalStatus();
+            Loaded += (sender, e) => RefreshPortalStatus();
         }
 
         void RefreshPortalStatus()
