@@ -16,7 +16,7 @@ namespace Octopus.Tools
         {
             try
             {
-                var invalidCharacters = ApplicationCollection.InvalidApplicationPathCharacters();
+                ApplicationCollection.InvalidApplicationPathCharacters();
             }
             catch (Exception)
             {
@@ -34,7 +34,7 @@ namespace Octopus.Tools
             {
                 // Any failure creating a shell is taken to mean PowerShell is absent; the shell is
                 // never used or disposed.
-                var shell = PowerShell.Create();
+                PowerShell.Create();
             }
             catch (Exception)
             {

@@ -54,7 +54,7 @@ namespace Octopus.Tools.Migration
 
                         var environment = environments.First(e => e.Id == environmentRef);
                         
-                        var deployment = new global::Octopus.Core.Model.Deployment(releaseRef, projectRef, environmentRef, "Deploy to " + environment.Name);
+                        var deployment = new Deployment(releaseRef, projectRef, environmentRef, "Deploy to " + environment.Name);
                         deployment.Comments = string.Empty;
                         deployment.Created = created;
                         deployment.TaskId = taskRef;

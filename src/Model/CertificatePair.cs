@@ -1,3 +1,5 @@
+using System.Security.Cryptography.X509Certificates;
+
 namespace Octopus.Tools.Model
 {
     /// <summary>
@@ -6,10 +8,10 @@ namespace Octopus.Tools.Model
     /// </summary>
     public class CertificatePair
     {
-        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 portalPublicCertificate;
-        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 tentaclePrivateCertificate;
+        private readonly X509Certificate2 portalPublicCertificate;
+        private readonly X509Certificate2 tentaclePrivateCertificate;
 
-        public CertificatePair(System.Security.Cryptography.X509Certificates.X509Certificate2 portalPublicCertificate, System.Security.Cryptography.X509Certificates.X509Certificate2 tentaclePrivateCertificate)
+        public CertificatePair(X509Certificate2 portalPublicCertificate, X509Certificate2 tentaclePrivateCertificate)
         {
             this.portalPublicCertificate = portalPublicCertificate;
             this.tentaclePrivateCertificate = tentaclePrivateCertificate;
@@ -19,7 +21,7 @@ namespace Octopus.Tools.Model
         /// Encode exports this one as a bare certificate, so any private key it carries is not
         /// written out.
         /// </summary>
-        public System.Security.Cryptography.X509Certificates.X509Certificate2 PortalPublicCertificate
+        public X509Certificate2 PortalPublicCertificate
         {
             get { return portalPublicCertificate; }
         }
@@ -28,7 +30,7 @@ namespace Octopus.Tools.Model
         /// Encode exports this one as PFX, so it must carry an exportable private key or the export
         /// fails.
         /// </summary>
-        public System.Security.Cryptography.X509Certificates.X509Certificate2 TentaclePrivateCertificate
+        public X509Certificate2 TentaclePrivateCertificate
         {
             get { return tentaclePrivateCertificate; }
         }

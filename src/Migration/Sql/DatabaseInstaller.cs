@@ -47,8 +47,7 @@ namespace Octopus.Tools.Migration.Sql
             var scripts = new EmbeddedScriptProvider(GetType().Assembly, f => f.EndsWith(".sql")).GetScripts(new SqlConnectionManager(connectionString));
 
             // Rename migration scripts
-            scripts = scripts.Select(script => new { script, name = script.Name.Replace("Octopus.Tools.Migration.Sql.Scripts.", "Octopus.Core.Persistance.Database.Scripts.") })
-                .Select(b => new SqlScript(b.name, b.script.Contents)).ToList();
+            scripts = scripts.Select(script => new SqlScript(script.Name.Replace("Octopus.Tools.Migration.Sql.Scripts.", "Octopus.Core.Persistance.Database.Scripts."), script.Contents)).ToList();
 
             // Scripts already recorded in dbo.SchemaVersions are skipped, so running the upgrade
             // again only applies new scripts.

@@ -46,7 +46,7 @@ namespace Octopus.Tools.Views.MigrationTabs
             {
                 // Failure marks the section red, shows the error, and keeps Next disabled so an
                 // untested string cannot go forward.
-                sqlDatabaseSection.Style = ((Style) FindResource("GroupBox.Red"));
+                sqlDatabaseSection.Style = (Style) FindResource("GroupBox.Red");
                 MessageBox.Show(Window.GetWindow(this), "Unable to connect to database: " + error,
                     "Octopus Beta Migration Tool", MessageBoxButton.OK, MessageBoxImage.Hand);
                 resultText.Text = "Failed";
@@ -56,7 +56,7 @@ namespace Octopus.Tools.Views.MigrationTabs
             else
             {
                 // Success clears the earlier error tooltip and allows moving to the next tab.
-                sqlDatabaseSection.Style = ((Style) FindResource("GroupBox.Green"));
+                sqlDatabaseSection.Style = (Style) FindResource("GroupBox.Green");
                 resultText.Text = "Success!";
                 resultText.ToolTip = null;
                 IsNextEnabled = true;

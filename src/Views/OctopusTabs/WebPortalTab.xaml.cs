@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -106,7 +107,7 @@ namespace Octopus.Tools.Views.OctopusTabs
             {
                 // Non-numeric or out-of-range text is refused here, before anything is changed.
                 int port;
-                if (!int.TryParse(portNumberTextBox.Text, out port) || port < 1 || port > 65535)
+                if (!int.TryParse(portNumberTextBox.Text, out port) || port < 1 || port > IPEndPoint.MaxPort)
                 {
                     MessageBox.Show(Window.GetWindow(this), "Please enter a port number between 1 and 65535.", "Octopus", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
