@@ -66,7 +66,7 @@ namespace Octopus.Tools.Migration
                         var stepId = reader.Get<int>("Step_Id");
                         var machineId = reader.Get<int>("Machine_Id");
 
-                        string docRef = context.ProjectSteps.GetImportedDocument(stepId);
+                        string stepRef = context.ProjectSteps.GetImportedDocument(stepId);
                         string machineRef = context.Machines.GetImportedDocument(machineId);
 
                         // Scans every project step for the match; cost grows with steps times
@@ -75,7 +75,7 @@ namespace Octopus.Tools.Migration
                         {
                             foreach (var step in project.Steps.OfType<PackageStep>())
                             {
-                                if (step.Id != docRef)
+                                if (step.Id != stepRef)
                                     continue;
 
                                 foreach (var environment in environments)

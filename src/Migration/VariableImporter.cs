@@ -42,25 +42,25 @@ namespace Octopus.Tools.Migration
 
                         var projectRef = context.Projects.GetImportedDocument(projectId);
                         // A NULL value is stored as an empty string.
-                        var v = new Variable(name, value ?? string.Empty);
+                        var variable = new Variable(name, value ?? string.Empty);
                         if (environmentId != null)
-                            v.EnvironmentId = context.Environments.GetImportedDocument(environmentId.Value);
+                            variable.EnvironmentId = context.Environments.GetImportedDocument(environmentId.Value);
                         if (machineId != null)
                         {
                             var machineRef = context.Machines.GetImportedDocument(machineId.Value);
                             // The environment is found as the first one holding the machine; if
                             // none does, First throws and the import stops.
-                            v.Machine = new MachineReference(
+                            variable.Machine = new MachineReference(
                                 environments.First(e => e.Machines.Any(m => m.Id == machineRef)).Id,
                                 machineRef);
                         }
 
                         if (stepId != null)
-                            v.StepId = context.ProjectSteps.GetImportedDocument(stepId.Value);
+                            variable.StepId = context.ProjectSteps.GetImportedDocument(stepId.Value);
 
                         // Throws if the variable's project was not imported.
                         var project = projects.First(p => p.Id == projectRef);
-                        project.Variables.Add(v);
+                        project.Variables.Add(variable);
                     }
                 });
 
